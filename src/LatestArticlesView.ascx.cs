@@ -13,7 +13,6 @@ using EvriRen.Modules.LanraVexNews.Library.Core;
 using EvriRen.Modules.LanraVexNews.Widgets.LatestArticles;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Entities.Portals;
 using EvriRen.Modules.LanraVexNews.ListContent;
 using DotNetNuke.Services.Localization;
@@ -59,13 +58,13 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
 
                 if (!IsEditable)
                 {
-                    if (widgetSettings.Visibility == Visibility.OnlyForPortalHomePage)
+                    if (widgetSettings.Visibility == Visibility.NotOnPortalHomePage)
                     {
                         int tabId = 0;
                         if (Request.QueryString["TabId"] == null || !int.TryParse(Request.QueryString["TabId"], out tabId))
                             IncludeThisWidget = false;
                     }
-                    else if (widgetSettings.Visibility == Visibility.NotOnPortalHomePage)
+                    else if (widgetSettings.Visibility == Visibility.OnlyForPortalHomePage)
                     {
                         int tabId = 0;
                         if (Request.QueryString["TabId"] != null && int.TryParse(Request.QueryString["TabId"], out tabId))
@@ -397,7 +396,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
             string statusText = null;
             if (itemsLeft > articleLimits.NumberOfItemsToList)
             {
-                statusText = Localization.GetString("ShowingX.Text", resxFile) ?? "Showing {0} of {1} entries";
+                statusText = Localization.GetString("ShowingX.Text", resxFile) ?? "Showing {1} of {0} entries";
             }
             else
             {

@@ -61,13 +61,13 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     if (widgetSettings.Visibility == Visibility.NotOnPortalHomePage)
                     {
                         int tabId = 0;
-                        if (Request.QueryString["TabId"] == null || !int.TryParse(Request.QueryString["TabId"], out tabId))
+                        if (Request.QueryString["TabId"] == null || !int.TryParse(Request.QueryString["TabId"], out tabId) || tabId == PortalSettings.HomeTabId)
                             IncludeThisWidget = false;
                     }
                     else if (widgetSettings.Visibility == Visibility.OnlyForPortalHomePage)
                     {
                         int tabId = 0;
-                        if (Request.QueryString["TabId"] != null && int.TryParse(Request.QueryString["TabId"], out tabId))
+                        if (Request.QueryString["TabId"] != null && int.TryParse(Request.QueryString["TabId"], out tabId) && tabId != PortalSettings.HomeTabId)
                             IncludeThisWidget = false;
                     }
                 }
@@ -87,7 +87,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 resxPath = ControlPath + "Widgets/LatestArticles/View/" + Localization.GetPageLocale(PortalSettings).Name + ".resx";
 
                 #region Show News Admin
-                if (UserInfo.IsSuperUser && UserInfo.IsInRole(PortalSettings.AdministratorRoleName) == true)
+                if (UserInfo.IsSuperUser || UserInfo.IsInRole(PortalSettings.AdministratorRoleName) == true)
                 {
                     try
                     {
@@ -402,7 +402,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
             {
                 statusText = Localization.GetString("ShowingLastX.Text", resxFile) ?? "Showing last {0} entries";
             }
-            string loadMoreText = Localization.GetString("ClickHereToFilterCategories.Text", resxFile) ?? "Click here to filter categories";
+            string loadMoreText = Localization.GetString("LoadMore.Text", resxFile) ?? "Load more";
 
             infiniteScrollMeta.Html =
                 "<div id=\"LoadingMoreNewItems_" + ModuleId +
@@ -506,10 +506,10 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                             resourceManager.RegisterScript(widgetControlPath + "common/jqueryFancyBox/3.3.0/jquery.fancybox.min.js");
                             resourceManager.RegisterScript(widgetControlPath + "common/jqueryFancyBox/3.3.0/Thumbs/jquery.fancybox-thumbs.js");
 
-                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/Gravity.lightBoxType.pretyphoto.js");
-                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/PretyPhoto.js");
-                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/GalleryInitialize.pretyphoto.js");
-                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/Gravity.pretyPhoto.getItemsFromDom.js");
+                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/Gravity.lightBoxType.fancybox.js");
+                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/FancyBox.js");
+                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/GalleryInitialize.fancybox.js");
+                            resourceManager.ExplicitlyRegisterScript("Widgets/LatestArticles/View/Gravity.fancyBox.getItemsFromDom.js");
                         }
                     }
                 }

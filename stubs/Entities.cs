@@ -35,6 +35,7 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public string CultureCode { get; set; }
         public TabInfo ActiveTab { get; set; }
+        public int HomeTabId { get; set; }
     }
 }
 

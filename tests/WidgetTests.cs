@@ -30,8 +30,10 @@ public class WidgetTests : IClassFixture<ExampleSite>
 
     [Theory]
     [InlineData("mid=6", null, true)]
+    [InlineData("mid=6&TabId=1", null, true)]
     [InlineData("mid=6&TabId=3", null, false)]
     [InlineData("mid=7", null, false)]
+    [InlineData("mid=7&TabId=1", null, false)]
     [InlineData("mid=7&TabId=3", null, true)]
     [InlineData("mid=6&TabId=3", Superuser, true)]
     public void Visibility_ShowsTheWidgetOnlyWhereItsSettingSaysOrToAnEditor(string query, string cookie, bool shown)
@@ -45,7 +47,7 @@ public class WidgetTests : IClassFixture<ExampleSite>
     [InlineData(8, Superuser, "published to another portal")]
     [InlineData(9, Superuser, "is not a news module of this portal")]
     [InlineData(8, null, null)]
-    public void AdminNotices_ReplaceTheListForTheAdminSuperuserOnly(int moduleId, string cookie, string notice)
+    public void AdminNotices_ReplaceTheListForAdminsAndSuperusersOnly(int moduleId, string cookie, string notice)
     {
         string page = site.Get("mid=" + moduleId, cookie: cookie);
         if (notice == null)
@@ -130,12 +132,12 @@ public class WidgetTests : IClassFixture<ExampleSite>
     }
 
     [Theory]
-    [InlineData(Desktop, "jquery.fancybox.min.js", "prettyPhoto.js")]
+    [InlineData(Desktop, "jquery.fancybox.min.js", "prett?yphoto")]
     [InlineData("Mozilla/5.0 (Linux; Android 14) Mobile Safari/537.36", "prettyPhoto.js", "fancybox")]
     public void PageResources_ChooseTheLightboxByTheDevice(string userAgent, string chosen, string other)
     {
         string page = site.Get("mid=16", userAgent);
         Assert.Contains(chosen, page);
-        Assert.DoesNotContain(other, page);
+        Assert.DoesNotMatch("(?i)" + other, page);
     }
 }

@@ -93,7 +93,8 @@ namespace LanraVexNews.Example
                 AdministratorRoleName = "Administrators",
                 DefaultLanguage = "en-US",
                 CultureCode = "en-US",
-                ActiveTab = new TabInfo { TabID = tabId > 0 ? tabId : 1, TabName = tabId > 0 ? "Page" + tabId : "Home" }
+                HomeTabId = 1,
+                ActiveTab = new TabInfo { TabID = tabId > 0 ? tabId : 1, TabName = tabId > 1 ? "Page" + tabId : "Home" }
             };
             // Sign-in stand-in: the cookie signin=superuser acts as the host's superuser, who is in the admin role.
             var user = Request.Cookies["signin"]?.Value == "superuser"

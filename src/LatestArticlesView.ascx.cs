@@ -39,7 +39,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
         private string widgetControlPath = null;
         private DotNetNuke.Framework.CDefault _page;
         private ResourceManager resourceManager;
-        private string sJavascriptName = "";
+        private string widgetCssClasses = "";
 
         #endregion
 
@@ -113,8 +113,8 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
 
                 var settingsCtrl = new SettingsController();
                 portalSettings = settingsCtrl.GetPortalSettings(PortalId);
-                SettingsController.NewsModuleSettings newsContoller = settingsCtrl.GetModuleSettings(portalSettings, widgetSettings.OpenInModuleId);
-                if (portalSettings == null || newsContoller == null)
+                SettingsController.NewsModuleSettings newsSettings = settingsCtrl.GetModuleSettings(portalSettings, widgetSettings.OpenInModuleId);
+                if (portalSettings == null || newsSettings == null)
                     return;
 
                 #region Metatags & Edsjs
@@ -148,40 +148,40 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     _page.Header.Controls.Add(newMetaTagC);
                 }
 
-                SettingsController.NewsModuleSettings newsContollerDummy = settingsCtrl.GetDummyNewsModuleSettingsClone(PortalId, ModuleId, widgetSettings, newsContoller);
+                SettingsController.NewsModuleSettings newsSettingsClone = settingsCtrl.GetDummyNewsModuleSettingsClone(PortalId, ModuleId, widgetSettings, newsSettings);
                 #endregion
                 #region Load HTML
 
-                bool isUserLoggedIn = false;
-                if (newsContoller != null)
+                bool webpAccepted = false;
+                if (newsSettings != null)
                 {
-                    if (Request.AcceptTypes != null && newsContoller.EnableWebpImages == true && Request.AcceptTypes.Contains(CustomTokens.RequestAcceptWebpToken))
-                        isUserLoggedIn = true;
+                    if (Request.AcceptTypes != null && newsSettings.EnableWebpImages == true && Request.AcceptTypes.Contains(CustomTokens.RequestAcceptWebpToken))
+                        webpAccepted = true;
 
                 }
 
                 LatestArticlesCache cache = new LatestArticlesCache(
                             Request.QueryString,
-                            newsContollerDummy,
+                            newsSettingsClone,
                             new CalculateListArticlesFromTo(ModuleId, Request.QueryString, widgetSettings),
                             ControlPath,
                             PortalId,
                             Localization.GetPageLocale(PortalSettings).Name,
-                            isUserLoggedIn
+                            webpAccepted
                  );
 
                 if (cache.IsCacheAllowed() && cache.CacheExists())
                 {
                     var cachedInfo = cache.CachedValue as ListContentCacheInfo;
-                    AddToPage(newsContollerDummy, cachedInfo.HtmlTemplateMeta);
+                    AddToPage(newsSettingsClone, cachedInfo.HtmlTemplateMeta);
 
-                    LoadHtmlIntoControl(cachedInfo.HtmlTemplateMeta, cachedInfo.HtmlJavaScript, cachedInfo.InfiniteScrollMeta, newsContollerDummy, cachedInfo.AllItemsCountForPageing);
+                    LoadHtmlIntoControl(cachedInfo.HtmlTemplateMeta, cachedInfo.HtmlJavaScript, cachedInfo.InfiniteScrollMeta, newsSettingsClone, cachedInfo.AllItemsCountForPageing);
 
                     return;
                 }
 
 
-                PermissionsController.Permissions permissions = new PermissionsController().GetPermissions(PortalSettings, UserInfo, newsContoller);
+                PermissionsController.Permissions permissions = new PermissionsController().GetPermissions(PortalSettings, UserInfo, newsSettings);
 
                 String htmlTemplatePath = Server.MapPath(widgetControlPath + "/" + widgetSettings.TemplatesFolder + "/" + widgetSettings.HtmlTemplate);
                 String articlesHtmlTemplate = EvriRen.Modules.LanraVexNews.FrameworkHelpers.FileHelper.ReadFile(htmlTemplatePath);
@@ -219,7 +219,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                         PortalSettings,
                         UserInfo,
                         portalSettings,
-                        newsContollerDummy,
+                        newsSettingsClone,
                         permissions,
                         new UrlMeta(widgetSettings.OpenInTabId, widgetSettings.OpenInModuleId),
                         new RequestControlMeta(NewsControlType.MainNewsListing, this.TabId, this.ModuleId, widgetSettings.ShowAllCategories),
@@ -231,7 +231,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
 
                 HtmlJavaScript jsString = new HtmlJavaScript();
 
-                AddToPage(newsContollerDummy, ctrl.HtmlTemplateMeta);
+                AddToPage(newsSettingsClone, ctrl.HtmlTemplateMeta);
 
                 #region Secondary list
 
@@ -266,7 +266,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
 
                 if (widgetSettings.IsPaginationEnabled && widgetSettings.MainNewsPaginationType != MainNewsPaginationType.WithPageNumbers)
                 {
-                    infiniteScrollMeta = GetInfiniteScrollData(newsContollerDummy, ctrl.HtmlTemplateMeta, allItemsCountPageing);
+                    infiniteScrollMeta = GetInfiniteScrollData(newsSettingsClone, ctrl.HtmlTemplateMeta, allItemsCountPageing);
                     if (infiniteScrollMeta != null)
                         jsString.IncludeInJQueryReadyFunc.Add(infiniteScrollMeta.IncludeInJQueryReadyFunc);
                 }
@@ -283,7 +283,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     });
                 }
 
-                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsString, infiniteScrollMeta, newsContollerDummy, allItemsCountPageing);
+                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsString, infiniteScrollMeta, newsSettingsClone, allItemsCountPageing);
 
                 #endregion
             }
@@ -308,7 +308,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 sb.AppendLine("<script type=\"text/javascript\" src=\"//s7.addthis.com/js/300/addthis_widget.js#pubid=" + "ADDTHIS_PUB_ID\"></script>");
             }
 
-            sb.AppendLine("<div class=\"ed_news_widget " + sJavascriptName + "\">");
+            sb.AppendLine("<div class=\"ed_news_widget " + widgetCssClasses + "\">");
 
             sb.AppendLine(templateMeta.TemplateHtml);
 
@@ -564,7 +564,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 
                 resourceManager.LoadThemeAndStyle();
                 string styleSheetClasses = resourceManager.GenerateStyleClasses();
-                sJavascriptName = "latestArticles" +
+                widgetCssClasses = "latestArticles" +
                     (styleSheetClasses == string.Empty ? "" : " " + styleSheetClasses) +
                     " widget" +
                     " latestArticles_theme" +

@@ -121,7 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 //MetaTags
                 
 
-                bool googleMetaTagFounded = false;
+                bool googleMetaTagFound = false;
                 foreach (var control in _page.Header.Controls)
                 {
                     if (control.GetType().Name == "HtmlMeta")
@@ -129,23 +129,23 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                         HtmlMeta metaTag = (HtmlMeta)control;
                         if (metaTag.Name == "google-signin-client_id")
                         {
-                            googleMetaTagFounded = true;
+                            googleMetaTagFound = true;
                             break;
                         }
                     }
                 }
 
-                if (!googleMetaTagFounded)
+                if (!googleMetaTagFound)
                 {
-                    var newMetaTagC = new HtmlMeta();
-                    newMetaTagC.Name = "google-signin-client_id";
-                    newMetaTagC.Content = DotNetNuke.Common.Utilities.JsonExtensionsWeb.ToJson(
+                    var newMetaTag = new HtmlMeta();
+                    newMetaTag.Name = "google-signin-client_id";
+                    newMetaTag.Content = DotNetNuke.Common.Utilities.JsonExtensionsWeb.ToJson(
                         new EvriRen.Modules.LanraVexNews.EdsJs.EdsJsSettings(
                             UrlUtils.ResolveUrl(EvriRen.Modules.LanraVexNews.EdsJs.EdsJs.edsJsScriptsPath),
                             string.IsNullOrEmpty(portalSettings.GoogleAPIKey) ? "" : portalSettings.GoogleAPIKey,
                             new List<string>() { PortalSettings.DefaultLanguage, PortalSettings.CultureCode }
                     ));
-                    _page.Header.Controls.Add(newMetaTagC);
+                    _page.Header.Controls.Add(newMetaTag);
                 }
 
                 SettingsController.NewsModuleSettings newsSettingsClone = settingsCtrl.GetDummyNewsModuleSettingsClone(PortalId, ModuleId, widgetSettings, newsSettings);
@@ -229,7 +229,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                         articlesHtmlTemplate
                 );
 
-                HtmlJavaScript jsString = new HtmlJavaScript();
+                HtmlJavaScript jsInfo = new HtmlJavaScript();
 
                 AddToPage(newsSettingsClone, ctrl.HtmlTemplateMeta);
 
@@ -238,7 +238,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 if (ctrl.HtmlTemplateMeta.IncludeSecondaryList)
                 {
                     
-                        jsString.IncludeInJQueryReadyFunc.Add("ShowPopupSecondaryHtml(" + TabId + ", " + PortalId + ", " + ModuleId + ", '" + DotNetNuke.Common.Globals.ApplicationPath + "','" + (UserInfo.UserID == -1).ToString().ToLowerInvariant() + "');");
+                        jsInfo.IncludeInJQueryReadyFunc.Add("ShowPopupSecondaryHtml(" + TabId + ", " + PortalId + ", " + ModuleId + ", '" + DotNetNuke.Common.Globals.ApplicationPath + "','" + (UserInfo.UserID == -1).ToString().ToLowerInvariant() + "');");
                     
                 }
 
@@ -268,7 +268,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 {
                     infiniteScrollMeta = GetInfiniteScrollData(newsSettingsClone, ctrl.HtmlTemplateMeta, allItemsCountPageing);
                     if (infiniteScrollMeta != null)
-                        jsString.IncludeInJQueryReadyFunc.Add(infiniteScrollMeta.IncludeInJQueryReadyFunc);
+                        jsInfo.IncludeInJQueryReadyFunc.Add(infiniteScrollMeta.IncludeInJQueryReadyFunc);
                 }
                 #endregion
 
@@ -277,13 +277,13 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     cache.CreateCache(new ListContentCacheInfo()
                     {
                         AllItemsCountForPageing = allItemsCountPageing,
-                        HtmlJavaScript = jsString,
+                        HtmlJavaScript = jsInfo,
                         HtmlTemplateMeta = ctrl.HtmlTemplateMeta,
                         InfiniteScrollMeta = infiniteScrollMeta
                     });
                 }
 
-                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsString, infiniteScrollMeta, newsSettingsClone, allItemsCountPageing);
+                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsInfo, infiniteScrollMeta, newsSettingsClone, allItemsCountPageing);
 
                 #endregion
             }
@@ -320,7 +320,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
             	
             	if(widgetSettings.MainNewsPaginationType == MainNewsPaginationType.WithPageNumbers)
             	{
-            		ArticleListPaging paging = new ArticleListPaging(Request.QueryString, ModuleId, newsSettings as SettingsController.NewsModuleSettings, allItemsCountForPageing, useFriendlyUrls, TabId, PortalSettings.ActiveTab.TabName, PortalId, pagingHtmlSuffix);
+            		ArticleListPaging paging = new ArticleListPaging(Request.QueryString, ModuleId, newsSettings, allItemsCountForPageing, useFriendlyUrls, TabId, PortalSettings.ActiveTab.TabName, PortalId, pagingHtmlSuffix);
             		sb.AppendLine(paging.GetPagingHTML());
             	}
             	else if (infiniteScrollMeta != null)
@@ -462,19 +462,19 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     resourceManager.RegisterScript(widgetControlPath + "Widgets/LatestArticles/View/highslide-setup.js");
                     resourceManager.RegisterScript(widgetControlPath + "Widgets/LatestArticles/View/cloud-zoom.js");
 
-                    EvriRen.Modules.LanraVexNews.ListContent.GravityGallerySettings commonGrSet = null;
+                    EvriRen.Modules.LanraVexNews.ListContent.GravityGallerySettings gallerySettings = null;
 
-                    edsCacheManager.GetGravityGallerySettingsFromCache(ref commonGrSet, newsSettings.UseGalleryDefault, PortalId, ModuleId, null);
+                    edsCacheManager.GetGravityGallerySettingsFromCache(ref gallerySettings, newsSettings.UseGalleryDefault, PortalId, ModuleId, null);
 
-                    if (commonGrSet != null)
+                    if (gallerySettings != null)
                     {
                         var jQueryPrettyPhotoNeeded = false;
                         var jQueryFancyBoxNeeded = false;
-                        if (commonGrSet.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.PretyPhoto || commonGrSet.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.PretyPhotoWithThumbnails)
+                        if (gallerySettings.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.PretyPhoto || gallerySettings.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.PretyPhotoWithThumbnails)
                         {
                             jQueryPrettyPhotoNeeded = true;
                         }
-                        else if (commonGrSet.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.SelectedFancyMobilePretyDesktop)
+                        else if (gallerySettings.GalleryLightbox == GravityGallerySettings.GalleryLightboxType.SelectedFancyMobilePretyDesktop)
                         {
                             if (Request.Browser.IsMobileDevice || new Regex(@"Mobile|Windows Phone|Phone|Nokia|(Google|Sony)(.)+Mobile|(HTC|HUAWEI(.)View)|((BB|bb)\d+)|Android|S60|Symbian|SymbOS|\bMIDP-|\bMOT-|\bUP\.B|\bM2T_|\bM2P_|MOTOROLA|BlackBerry|Mobile Safari|Opera Mini|\bCLDC\b|BlackBerry[0-9]{4}[a-z]{0,1}|Symbian|Windows CE|Opera (Mini|Mobi)|Cellphone|nuanceWEB|SAMSUNG|^(?:(?!ipod).)*jigs browser(?:(?!ipod).)*$|^(?:(?!.+windows phone.+lumia).)*rv:11(?:(?!ipod|tablet|bb\d+; touch).)*$|Kindle|(Silk-|(A|a)ccelerated(.+)Chrome)|(MultiDoc-For-Ch(.)+)|(iPhone)(.)+Version(.)+(Mobile|Community)(.)+[3-5]", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled).IsMatch(Request.UserAgent))
                             {
@@ -533,19 +533,18 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     if (System.IO.File.Exists(resourceManager.ThemeServerBaseDirectory + "Widget.Init.cs"))
                     {
                         
-                        bool initExists = System.IO.File.Exists(resourceManager.ThemeServerBaseDirectory + "Widget.Init.cs");
-                        if (initExists || !System.IO.File.Exists(resourceManager.ThemeServerBaseDirectory + resourceManager.ThemeName + @".ascx"))
+                        if (System.IO.File.Exists(resourceManager.ThemeServerBaseDirectory + "Widget.Init.cs") || !System.IO.File.Exists(resourceManager.ThemeServerBaseDirectory + resourceManager.ThemeName + @".ascx"))
                         {
-                            var asml = AppDomain.CurrentDomain.GetAssemblies();
-                            foreach (var asm in asml)
+                            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+                            foreach (var asm in assemblies)
                             {
                                 if (asm.FullName.ToLower().Contains("app_subcode_lanravexwidgets"))
                                 {
-                                    var type1 = asm.GetType("EvriRen_News_Assembly.WidgetInit");
-                                    if (type1 != null)
+                                    var widgetInitType = asm.GetType("EvriRen_News_Assembly.WidgetInit");
+                                    if (widgetInitType != null)
                                     {
-                                        var instance1 = Activator.CreateInstance(type1, resourceManager.ThemeName, resourceManager.ThemePortal, Request.PhysicalApplicationPath, Request.ApplicationPath, PortalSettings, UserInfo);
-                                        type1.GetMethod("Widget_Init").Invoke(instance1, null);
+                                        var widgetInit = Activator.CreateInstance(widgetInitType, resourceManager.ThemeName, resourceManager.ThemePortal, Request.PhysicalApplicationPath, Request.ApplicationPath, PortalSettings, UserInfo);
+                                        widgetInitType.GetMethod("Widget_Init").Invoke(widgetInit, null);
                                         break;
                                     }
                                 }

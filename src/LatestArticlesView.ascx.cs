@@ -121,7 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 //MetaTags
                 
 
-                bool googleMetaTagFound = false;
+                bool googleMetaTagFounded = false;
                 foreach (var control in _page.Header.Controls)
                 {
                     if (control.GetType().Name == "HtmlMeta")
@@ -129,13 +129,13 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                         HtmlMeta metaTag = (HtmlMeta)control;
                         if (metaTag.Name == "google-signin-client_id")
                         {
-                            googleMetaTagFound = true;
+                            googleMetaTagFounded = true;
                             break;
                         }
                     }
                 }
 
-                if (!googleMetaTagFound)
+                if (!googleMetaTagFounded)
                 {
                     var newMetaTag = new HtmlMeta();
                     newMetaTag.Name = "google-signin-client_id";
@@ -229,7 +229,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                         articlesHtmlTemplate
                 );
 
-                HtmlJavaScript jsInfo = new HtmlJavaScript();
+                HtmlJavaScript jsString = new HtmlJavaScript();
 
                 AddToPage(newsSettingsClone, ctrl.HtmlTemplateMeta);
 
@@ -238,7 +238,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 if (ctrl.HtmlTemplateMeta.IncludeSecondaryList)
                 {
                     
-                        jsInfo.IncludeInJQueryReadyFunc.Add("ShowPopupSecondaryHtml(" + TabId + ", " + PortalId + ", " + ModuleId + ", '" + DotNetNuke.Common.Globals.ApplicationPath + "','" + (UserInfo.UserID == -1).ToString().ToLowerInvariant() + "');");
+                        jsString.IncludeInJQueryReadyFunc.Add("ShowPopupSecondaryHtml(" + TabId + ", " + PortalId + ", " + ModuleId + ", '" + DotNetNuke.Common.Globals.ApplicationPath + "','" + (UserInfo.UserID == -1).ToString().ToLowerInvariant() + "');");
                     
                 }
 
@@ -268,7 +268,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                 {
                     infiniteScrollMeta = GetInfiniteScrollData(newsSettingsClone, ctrl.HtmlTemplateMeta, allItemsCountPageing);
                     if (infiniteScrollMeta != null)
-                        jsInfo.IncludeInJQueryReadyFunc.Add(infiniteScrollMeta.IncludeInJQueryReadyFunc);
+                        jsString.IncludeInJQueryReadyFunc.Add(infiniteScrollMeta.IncludeInJQueryReadyFunc);
                 }
                 #endregion
 
@@ -277,13 +277,13 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.Controls.LatestArticles.View
                     cache.CreateCache(new ListContentCacheInfo()
                     {
                         AllItemsCountForPageing = allItemsCountPageing,
-                        HtmlJavaScript = jsInfo,
+                        HtmlJavaScript = jsString,
                         HtmlTemplateMeta = ctrl.HtmlTemplateMeta,
                         InfiniteScrollMeta = infiniteScrollMeta
                     });
                 }
 
-                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsInfo, infiniteScrollMeta, newsSettingsClone, allItemsCountPageing);
+                LoadHtmlIntoControl(ctrl.HtmlTemplateMeta, jsString, infiniteScrollMeta, newsSettingsClone, allItemsCountPageing);
 
                 #endregion
             }
